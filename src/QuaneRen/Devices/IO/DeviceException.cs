@@ -1,0 +1,11 @@
+using System;
+
+namespace QuaneRen.Devices.IO
+{
+    public class DeviceException : Exception
+    {
+        public DeviceException(string message) : base(message)
+        {
+        }
+    }
+}

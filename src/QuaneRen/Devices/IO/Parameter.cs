@@ -1,0 +1,6 @@
+namespace QuaneRen.Devices.IO
+{
+    public class Parameter
+    {
+    }
+}
