@@ -1,6 +1,8 @@
+using System.Diagnostics;
 using System.Text;
 using QuaneRen.Devices.IO;
 using QuaneRen.Devices.Scales.MettlerToledo;
+using ScaleStandIn;
 using Xunit;
 using Packet = QuaneRen.Devices.Scales.MettlerToledo.MettlerToledoL2ScaProtocol.Packet;
 using Command = QuaneRen.Devices.Scales.MettlerToledo.MettlerToledoL2ScaProtocol.Command;
@@ -51,6 +53,24 @@ namespace MettlerToledo.Tests
         {
             var exception = Assert.Throws<DeviceException>(() => new MettlerToledoL2ScaProtocol().SendEnq());
             Assert.Equal(CultureStrings.DeviceNotOpen, exception.Message);
+        }
+
+        [Fact]
+        public void Send01WithoutAnswerThrows()
+        {
+            Process line = Scale.StartLine("COM12");
+            var protocol = new MettlerToledoL2ScaProtocol();
+            try
+            {
+                protocol.Connect(new Port(PortType.Com, 12));
+                var exception = Assert.Throws<DeviceException>(() => protocol.Send01());
+                Assert.Equal(CultureStrings.AnswerNotRecived, exception.Message);
+            }
+            finally
+            {
+                protocol.Disconnect();
+                Scale.StopLine(line);
+            }
         }
     }
 }
