@@ -93,9 +93,9 @@ namespace ScaleStandIn
                     }
                 }
             }
-            catch (IOException)
+            catch (Exception exception) when (exception is IOException || exception is InvalidOperationException)
             {
-                // The line has ended: the scale is disposed.
+                // The line has ended or the port is closed: the scale is disposed.
             }
         }
 
