@@ -21,6 +21,7 @@ namespace ScaleStandIn
         private readonly List<string> _frames = new List<string>();
         private readonly Process _line;
         private readonly SerialPort _port;
+        private readonly Thread _reader;
         private int _weight;
 
         public Scale(string port, params string[] answers)
@@ -29,7 +30,8 @@ namespace ScaleStandIn
             _line = StartLine(port);
             _port = new SerialPort(port + ".scale", 9600, Parity.Even, 7, StopBits.One);
             _port.Open();
-            new Thread(Answer) {IsBackground = true}.Start();
+            _reader = new Thread(Answer) {IsBackground = true};
+            _reader.Start();
         }
 
         public static void Main(string[] args)
@@ -67,6 +69,7 @@ namespace ScaleStandIn
         public void Dispose()
         {
             StopLine(_line);
+            _reader.Join(); // the line's end stops it; Mono's Close would pull its descriptor from under it
             _port.Close();
         }
 
@@ -75,9 +78,10 @@ namespace ScaleStandIn
             var frame = new StringBuilder();
             try
             {
-                while (true)
+                int read;
+                while ((read = _port.ReadByte()) >= 0) // -1 when the line has ended
                 {
-                    var symbol = (char) _port.ReadByte();
+                    var symbol = (char) read;
                     if (symbol == Eot)
                     {
                         frame.Clear();
@@ -93,9 +97,9 @@ namespace ScaleStandIn
                     }
                 }
             }
-            catch (Exception exception) when (exception is IOException || exception is InvalidOperationException)
+            catch (IOException)
             {
-                // The line has ended or the port is closed: the scale is disposed.
+                // The line has ended: the scale is disposed.
             }
         }
 

@@ -8,6 +8,10 @@ namespace QuaneRen.Devices.IO.COMPort
         private ComPortSettings _settings;
         private Ports.SerialPort _port;
 
+        // Mono's SerialPort closes its descriptor even while another thread reads or writes it,
+        // which then reaches whatever file takes that number: Close waits for them.
+        private readonly object _inUse = new object();
+
         public void Init(ComPortSettings settings)
         {
             _settings = settings;
@@ -28,20 +32,29 @@ namespace QuaneRen.Devices.IO.COMPort
 
         public void Close()
         {
-            _port.Close();
+            lock (_inUse)
+            {
+                _port.Close();
+            }
         }
 
         public void Write(byte[] data)
         {
-            _port.Write(data, 0, data.Length);
+            lock (_inUse)
+            {
+                _port.Write(data, 0, data.Length);
+            }
         }
 
         public bool Read(ref byte value)
         {
             try
             {
-                value = (byte) _port.ReadByte();
-                return true;
+                lock (_inUse)
+                {
+                    value = (byte) _port.ReadByte();
+                    return true;
+                }
             }
             catch (TimeoutException)
             {
