@@ -130,7 +130,7 @@ namespace QuaneRen.Devices.Scales.MettlerToledo
                             {
                                 continue;
                             }
-                            if (packet.Command == MettlerToledoL2ScaProtocol.Command.Ask)
+                            if (packet.Command == MettlerToledoL2ScaProtocol.Command.Ack)
                             {
                                 packet = _scale.SendEnq();
                                 if (packet.Command == MettlerToledoL2ScaProtocol.Command.Command02)
@@ -146,7 +146,7 @@ namespace QuaneRen.Devices.Scales.MettlerToledo
                             else if (packet.Command == MettlerToledoL2ScaProtocol.Command.Command11)
                             {
                                 packet = _scale.Send10(packet);
-                                if (packet.Command != MettlerToledoL2ScaProtocol.Command.Ask)
+                                if (packet.Command != MettlerToledoL2ScaProtocol.Command.Ack)
                                 {
                                     continue;
                                 }

@@ -16,7 +16,7 @@ namespace QuaneRen.Devices.Scales.MettlerToledo
             public static byte Etx = 0x03;
             public static byte Eot = 0x04;
             public static byte Enq = 0x05;
-            public static byte Ask = 0x06;
+            public static byte Ack = 0x06;
             public static byte Esc = 0x1B;
             public static byte Nak = 0x15;
         }
@@ -30,7 +30,7 @@ namespace QuaneRen.Devices.Scales.MettlerToledo
             Command10 = 0x0A,
             Command11 = 0x0B,
             Command02 = 0x02,
-            Ask = 0xFE,
+            Ack = 0xFE,
             Nak = 0xFF,
         }
 
@@ -64,9 +64,9 @@ namespace QuaneRen.Devices.Scales.MettlerToledo
                         _command = Command.Nak;
                         return;
                     }
-                    if (packetData[0] == Symbol.Ask)
+                    if (packetData[0] == Symbol.Ack)
                     {
-                        _command = Command.Ask;
+                        _command = Command.Ack;
                         return;
                     }
                     throw new DeviceException(CultureStrings.CorruptAnswer);

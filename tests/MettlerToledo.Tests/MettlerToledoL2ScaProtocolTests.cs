@@ -14,7 +14,7 @@ namespace MettlerToledo.Tests
         [Fact]
         public void LoneByteIsAckOrNak()
         {
-            Assert.Equal(Command.Ask, new Packet(new byte[] {0x06}).Command);
+            Assert.Equal(Command.Ack, new Packet(new byte[] {0x06}).Command);
             Assert.Equal(Command.Nak, new Packet(new byte[] {0x15}).Command);
         }
 
