@@ -139,7 +139,7 @@ namespace QuaneRen.Devices.Scales.MettlerToledo
                                     {
                                         continue;
                                     }
-                                    weight = (uint) packet.SaleIntToInt32(new[]
+                                    weight = (uint) packet.ScaleIntToInt32(new[]
                                     {packet.ExtData[3], packet.ExtData[4], packet.ExtData[5], packet.ExtData[6], packet.ExtData[7]});
                                 }
                             }

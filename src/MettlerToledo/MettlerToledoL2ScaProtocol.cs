@@ -113,12 +113,12 @@ namespace QuaneRen.Devices.Scales.MettlerToledo
                 get { return _command; }
             }
 
-            public int SaleIntToInt32(byte[] scaleInt)
+            public int ScaleIntToInt32(byte[] scaleInt)
             {
                 string s = Encoding.ASCII.GetString(scaleInt);
-                int saleint;
-                int.TryParse(s, out saleint);
-                return saleint;
+                int value;
+                int.TryParse(s, out value);
+                return value;
             }
 
             private Command ByteToCommand(byte firstByte, byte secondByte)
