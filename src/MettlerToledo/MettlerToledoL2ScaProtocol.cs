@@ -208,8 +208,7 @@ namespace QuaneRen.Devices.Scales.MettlerToledo
 
         public Packet Send20(bool isActive)
         {
-            var msg = new List<byte> {Symbol.Esc, (byte) (isActive ? 0x31 : 0x30)};
-            return SendCommand(new Packet(Command.ResetVersionsnr, msg.ToArray()));
+            return SendCommand(new Packet(Command.ResetVersionsnr, new[] {Symbol.Esc, (byte) (isActive ? 0x31 : 0x30)}));
         }
 
         public Packet Send81()
@@ -232,8 +231,7 @@ namespace QuaneRen.Devices.Scales.MettlerToledo
             {
                 throw new DeviceException(CultureStrings.DeviceNotOpen);
             }
-            var outData = new List<byte> {Symbol.Eot, Symbol.Enq};
-            _comPort.Write(outData.ToArray());
+            _comPort.Write(new[] {Symbol.Eot, Symbol.Enq});
             return ReadAnswer();
         }
 
